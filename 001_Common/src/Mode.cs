@@ -6,6 +6,7 @@ namespace Common
     public enum Mode
     {
         InnerRadius,
+        Star = InnerRadius,
         Chain,
         Pentagram
     }
