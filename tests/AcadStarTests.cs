@@ -47,8 +47,8 @@ public class AcadStarTests
 	public void StartLoadsTheMenuOnceAndShowsToolbarsOnlyWithTheRibbonClosed()
 	{
 		string closed = Run("WIIPSTAR\nESC\n", "RIBBONSTATE=0", "LANGABBREV=FRA");
-		Assert.Equal(1, Regex.Matches(closed, "Menu group WIIPSTAR loaded from WelrotixStar-ENU.cuix").Count);
-		Assert.Equal(1, Regex.Matches(closed, "Toolbar Welrotix Star shown").Count);
+		Assert.Single(Regex.Matches(closed, "Menu group WIIPSTAR loaded from WelrotixStar-ENU.cuix"));
+		Assert.Single(Regex.Matches(closed, "Toolbar Welrotix Star shown"));
 
 		string open = Run("", "RIBBONSTATE=1");
 		Assert.Contains("Menu group WIIPSTAR loaded", open);

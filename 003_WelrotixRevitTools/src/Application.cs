@@ -61,6 +61,9 @@ namespace Welrotix.Revit.Tools
 
         public Result OnStartup(UIControlledApplication application)
         {
+            // Revit leaves numbered copies beside a project it saves; they are moved into its Backup folder.
+            application.ControlledApplication.DocumentSaved += (sender, e) => new MoveBackup(
+                System.IO.Path.GetDirectoryName(e.Document.PathName), System.IO.Path.GetFileNameWithoutExtension(e.Document.PathName)).MoveFiles();
             RibbonPanel panel = application.CreateRibbonPanel(Application.Company);
             // The last argument must be the full name of the command class, or Revit cannot run
             // the button.
