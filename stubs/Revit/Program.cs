@@ -30,8 +30,9 @@ namespace Autodesk.Revit
 				{
 					try
 					{
-						applications.Add((IExternalApplication) assembly.CreateInstance(className));
-						Console.WriteLine("{0} started: {1}", className, applications.Last().OnStartup(application));
+						var started = (IExternalApplication) assembly.CreateInstance(className);
+						Console.WriteLine("{0} started: {1}", className, started.OnStartup(application));
+						applications.Add(started);
 					}
 					catch (Exception e)
 					{
