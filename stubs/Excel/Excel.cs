@@ -46,7 +46,7 @@ namespace Excel
 	{
 		private readonly IXLWorksheet sheet;
 		internal Worksheet(IXLWorksheet sheet) { this.sheet = sheet; }
-		public string Name { get => sheet.Name; set => sheet.Name = value; }
+		public string Name { set => sheet.Name = value; }
 		public Range Cells => new Range(sheet.Range(1, 1, XLHelper.MaxRowNumber, XLHelper.MaxColumnNumber));
 		public Range Columns => Cells;
 		[IndexerName("Range")]
