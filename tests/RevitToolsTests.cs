@@ -11,6 +11,13 @@ public class RevitToolsTests
 {
 	private const string Project = "1;u-101;Rooms;101;Cuisine;14.5;12.25;Niveau 1\n2;u-102;Rooms;102;Séjour;20;24.5;Niveau 1\n3;u-3;Walls\n4;u-4;\n";
 
+	private static string NewProject()
+	{
+		string path = Path.Combine(NewFolder(), "Plan.rvt");
+		File.WriteAllText(path, Project);
+		return path;
+	}
+
 	private static string NewFolder()
 	{
 		string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -28,8 +35,7 @@ public class RevitToolsTests
 	[Fact]
 	public void RemoveRoomDeletesPickedRoomsOnlyAndNothingOnEscape()
 	{
-		string path = Path.Combine(NewFolder(), "Plan.rvt");
-		File.WriteAllText(path, Project);
+		string path = NewProject();
 		var document = new Document(path);
 
 		Assert.Throws<Autodesk.Revit.Exceptions.OperationCanceledException>(() => Run(new RemoveRoom(), document, "ESC\n"));
@@ -41,8 +47,7 @@ public class RevitToolsTests
 	[Fact]
 	public void RoomSelectionFilterAllowsRoomsOnly()
 	{
-		string path = Path.Combine(NewFolder(), "Plan.rvt");
-		File.WriteAllText(path, Project);
+		string path = NewProject();
 		var filter = new RoomSelectionFilter();
 
 		Assert.Equal(new[] {true, true, false, false}, new FilteredElementCollector(new Document(path)).ToElements().Select(filter.AllowElement));
@@ -81,8 +86,7 @@ public class RevitToolsTests
 	[Fact]
 	public void EditInExcelWritesAProtectedRoomSheetAndSavesOnlyANewWorkbook()
 	{
-		string path = Path.Combine(NewFolder(), "Plan.rvt");
-		File.WriteAllText(path, Project);
+		string path = NewProject();
 		string workbookPath = Path.ChangeExtension(path, "xlsx");
 
 		// Under Mono the command's own Marshal.ReleaseComObject throws once the workbook is written.

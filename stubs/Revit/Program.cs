@@ -43,12 +43,12 @@ namespace Autodesk.Revit
 
 			var document = new Document(args[1]);
 
-			for (string line; (line = Console.In.ReadLine()) != null;)
+			for (string line; (line = Console.In.ReadLine()?.Trim()) != null;)
 			{
-				Type command = assemblies.Select(a => a.GetType(line.Trim())).FirstOrDefault(t => t != null);
+				Type command = assemblies.Select(a => a.GetType(line)).FirstOrDefault(t => t != null);
 				string message = "";
 
-				if (line.Trim() == "save")
+				if (line == "save")
 				{
 					document.Save();
 					Console.WriteLine("Saved {0}", document.PathName);
@@ -56,7 +56,7 @@ namespace Autodesk.Revit
 				}
 				else if (command == null)
 				{
-					Console.WriteLine("No command {0}", line.Trim());
+					Console.WriteLine("No command {0}", line);
 				}
 				else
 				{

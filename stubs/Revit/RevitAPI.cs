@@ -52,7 +52,7 @@ namespace Autodesk.Revit.DB.Events
 
 namespace Autodesk.Revit.DB
 {
-	public enum BuiltInCategory { OST_Walls = -2000011, OST_Windows = -2000014, OST_Doors = -2000023, OST_Floors = -2000032, OST_Rooms = -2000160 }
+	public enum BuiltInCategory { OST_Walls = -2000011, OST_Doors = -2000023, OST_Rooms = -2000160 }
 
 	public enum BuiltInParameter { ROOM_NAME = -1006901 }
 
