@@ -93,7 +93,7 @@ public class AcadStarTests
 	[Fact]
 	public void MistakesAreRefusedAndCancelDrawsNothing()
 	{
-		string output = Run("WIIPSTAR\n\n1\n7\n0,0\n10,0\n5,0\nWIIPSTAR\n\n\n0,0\n10,0\nESC\nWIIPSTAR\nESC\nWIIPSTAR\n\n\nESC\n");
+		string output = Run("WIIPSTAR\n\n1\n7\n0,0\n10,0\n5,0\nWIIPSTAR\n\n\n0,0\n10,0\nESC\nWIIPSTAR\nESC\nWIIPSTAR\n\n\nESC\nWIIPSTAR\n\n\n0,0\n10,0\nRatio\nESC\n");
 
 		Assert.Contains("Requires an integer of at least 2.", output);
 		Assert.Contains("Nombre de branches <7>: ", output);

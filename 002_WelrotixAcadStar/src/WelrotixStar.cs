@@ -204,7 +204,7 @@ namespace Welrotix.Acad.Star
 				Application.SetSystemVariable("DRAGP1", (short) (dragP1Default*1.5));
 				result = editor.Drag(this);
 
-				if (mode == Mode.Star)
+				if (mode == Mode.Star && PromptStatus.Cancel != result.Status)
 				{
 					step = Step.InnerRadius;
 					result = editor.Drag(this);
@@ -216,6 +216,12 @@ namespace Welrotix.Acad.Star
 						// radius.
 						innerRadiusOptions.DefaultValue = 0.5f;
 						PromptDoubleResult innerRadiusResult = editor.GetDouble(innerRadiusOptions);
+
+						if (PromptStatus.Cancel == innerRadiusResult.Status)
+						{
+							return innerRadiusResult;
+						}
+
 						Point2d center2d = center.Convert2d(xy);
 						var coords = StarGeometry.GetCoords(center2d.X, center2d.Y, branches, outerRadius*innerRadiusResult.Value, outerRadius, outerAngle);
 						// The vertices written here must already exist, which holds because the

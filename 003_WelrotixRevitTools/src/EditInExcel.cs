@@ -109,10 +109,10 @@ namespace Welrotix.Revit.Tools
 
                     LateBinding.InvokeMethod(sheet, "Protect");
 
-                    if (isNewWorkbook)
+                    if (isNewWorkbook && !string.IsNullOrEmpty(filePath))
                     {
-                        // Only a new workbook is saved here; an existing workbook that was opened
-                        // is left unsaved.
+                        // Only a new workbook of a saved project is saved here; an existing workbook
+                        // that was opened, or one for a project never saved, is left unsaved.
                         LateBinding.InvokeMethod(ws, "SaveAs", filePath);
                     }
                 }
@@ -135,8 +135,8 @@ namespace Welrotix.Revit.Tools
                     }
                 }
 
-                string projectDir = Path.GetDirectoryName(doc.PathName);
-                // An unsaved document has no PathName, so projectDir can be null and no watcher is
+                string projectDir = string.IsNullOrEmpty(doc.PathName) ? null : Path.GetDirectoryName(doc.PathName);
+                // An unsaved document has no PathName, so projectDir is null and no watcher is
                 // created.
                 if (projectDir != null && !EditInExcel.fileSystemWatchers.ContainsKey(projectDir))
                 {
@@ -171,9 +171,13 @@ namespace Welrotix.Revit.Tools
             }
 
             string rvtFilePath = Path.ChangeExtension(e.FullPath, ".rvt");
-            if (-1 == EditInExcel.ProjectsToUpdate.IndexOf(rvtFilePath))
+            // Watchers raise events on pool threads, so the check and the add are done under one lock.
+            lock (EditInExcel.projectsToUpdate)
             {
-                EditInExcel.ProjectsToUpdate.Add(rvtFilePath);
+                if (-1 == EditInExcel.ProjectsToUpdate.IndexOf(rvtFilePath))
+                {
+                    EditInExcel.ProjectsToUpdate.Add(rvtFilePath);
+                }
             }
         }
     }

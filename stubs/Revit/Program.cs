@@ -1,6 +1,6 @@
 // Stand-in Revit host: reads an add-in manifest, starts each Application it names, opens a project, then reads
 // typed lines: a command's full class name runs it on the project, "save" saves the project; the end of input
-// shuts the applications down. Usage: Revit.exe MANIFEST.addin PROJECT
+// shuts the applications down. Usage: Revit.exe MANIFEST.addin [PROJECT]; without PROJECT, a new unsaved project.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +41,7 @@ namespace Autodesk.Revit
 				}
 			}
 
-			var document = new Document(args[1]);
+			var document = new Document(args.Length > 1 ? args[1] : "");
 
 			for (string line; (line = Console.In.ReadLine()?.Trim()) != null;)
 			{

@@ -137,8 +137,9 @@ namespace Autodesk.Revit.DB
 
 		public Document(string pathName)
 		{
-			PathName = Path.GetFullPath(pathName);
-			Elements = File.ReadAllLines(PathName).Where(l => l.Trim().Length > 0).Select(l => l.Split(';'))
+			// An empty path is a new project that was never saved.
+			PathName = pathName.Length > 0 ? Path.GetFullPath(pathName) : "";
+			Elements = (PathName.Length > 0 ? File.ReadAllLines(PathName) : new string[0]).Where(l => l.Trim().Length > 0).Select(l => l.Split(';'))
 				.Select(f => f.Length > 3 ? new Room {Fields = f} : new Element {Fields = f}).ToList();
 		}
 
