@@ -6,7 +6,6 @@ namespace Common
     public enum Mode
     {
         InnerRadius,
-        Star = InnerRadius,
         Chain,
         Pentagram
     }

@@ -56,7 +56,7 @@ namespace Welrotix.Acad.Star
 					mode = Mode.Pentagram;
 					break;
 				default:
-					mode = Mode.Star;
+					mode = Mode.InnerRadius;
 					break;
 			}
 

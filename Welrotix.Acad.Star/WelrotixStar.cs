@@ -112,8 +112,8 @@ namespace Welrotix.Acad.Star
     #region StarJig
 
     /// <summary>
-    /// Drags a star outline around a fixed centre: first the tip radius and angle, then, in Star
-    /// mode only, the hollow radius.
+    /// Drags a star outline around a fixed centre: first the tip radius and angle, then, in inner
+    /// radius mode only, the hollow radius.
     /// </summary>
     internal class StarJig : EntityJig, IDisposable
 	{
@@ -204,7 +204,7 @@ namespace Welrotix.Acad.Star
 				Application.SetSystemVariable("DRAGP1", (short) (dragP1Default*1.5));
 				result = editor.Drag(this);
 
-				if (mode == Mode.Star && PromptStatus.Cancel != result.Status)
+				if (mode == Mode.InnerRadius && PromptStatus.Cancel != result.Status)
 				{
 					step = Step.InnerRadius;
 					result = editor.Drag(this);
@@ -265,11 +265,11 @@ namespace Welrotix.Acad.Star
 			if (step == Step.OuterRadius)
 			{
 				outerRadius = outerVector.Length;
-				// During the first drag the hollow defaults to half the outer radius; Star mode
-				// keeps this value.
+				// During the first drag the hollow defaults to half the outer radius; inner
+				// radius mode keeps this value.
 				innerRadius = outerRadius/2;
 
-				if (mode != Mode.Star)
+				if (mode != Mode.InnerRadius)
 				{
 					double tau = (6.283185307179586);
 					double angleFirstBranch = tau/(branches*2); //angle prend en compte branches.count*2 parce qu'on va dessiner n petites branches chacune en deux tours..
