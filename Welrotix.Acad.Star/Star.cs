@@ -104,23 +104,22 @@ namespace Welrotix.Acad.Star
 				// The normal is set to the UCS Z axis so the polyline lies in the same plane the
 				// jig projects onto.
 				polyline.Normal = editor.CurrentUserCoordinateSystem.CoordinateSystem3d.Zaxis;
-				var polylineDisposable = polyline;
 				polyline.SetDatabaseDefaults();
 
-				PromptResult rezJig;
+				PromptResult jigResult;
 
 				using (var jig = new StarJig(polyline, branches, center, mode))
 				{
-					rezJig = jig.GetUserInput();
+					jigResult = jig.GetUserInput();
 				}
 
 				// Only Cancel discards the polyline; any other status, including a keyword entry,
 				// appends it to the drawing.
-				if (PromptStatus.Cancel == rezJig.Status)
+				if (PromptStatus.Cancel == jigResult.Status)
 				{
 					// The polyline was never added to the database, so it is disposed here instead
 					// of being owned by the transaction.
-					polylineDisposable.Dispose();
+					polyline.Dispose();
 					transaction.Commit();
 					return;
 				}
