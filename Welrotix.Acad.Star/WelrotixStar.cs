@@ -214,7 +214,7 @@ namespace Welrotix.Acad.Star
 						var innerRadiusOptions = new PromptDoubleOptions(Environment.NewLine + Resources.OuterRadiusInnerRadius);
 						// A typed ratio of 0.5 gives an inner radius that is half the outer
 						// radius.
-						innerRadiusOptions.DefaultValue = 0.5f;
+						innerRadiusOptions.DefaultValue = 0.5;
 						PromptDoubleResult innerRadiusResult = editor.GetDouble(innerRadiusOptions);
 
 						if (PromptStatus.Cancel == innerRadiusResult.Status)
@@ -271,8 +271,7 @@ namespace Welrotix.Acad.Star
 
 				if (mode != Mode.InnerRadius)
 				{
-					double tau = (6.283185307179586);
-					double angleFirstBranch = tau/(branches*2); //angle prend en compte branches.count*2 parce qu'on va dessiner n petites branches chacune en deux tours..
+					double angleFirstBranch = 2*Math.PI/(branches*2); //angle prend en compte branches.count*2 parce qu'on va dessiner n petites branches chacune en deux tours..
 					double angleExtAct = angleFirstBranch/2;
 					// For Chain and Pentagram, the inner radius comes from the law of sines so
 					// that hollows lie on the lines joining tips. With 5 branches the two angles
