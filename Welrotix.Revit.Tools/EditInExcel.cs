@@ -47,23 +47,23 @@ namespace Welrotix.Revit.Tools
                 string filePath = Path.ChangeExtension(doc.PathName, excelManager.Extension);
 
                 // Open workbook
-                object ws = null;
+                object workbook = null;
                 object sheets = null;
                 object sheet = null;
                 if (File.Exists(filePath))
                 {
-                    ws = excelManager.OpenWorkbook(filePath);
+                    workbook = excelManager.OpenWorkbook(filePath);
                 }
                 else
                 {
-                    ws = excelManager.CreateWorkbook();
+                    workbook = excelManager.CreateWorkbook();
                     excelManager.ShowExcel();
                     isNewWorkbook = true;
                 }
 
                 try
                 {
-                    sheets = LateBinding.GetPropertyValue(ws, "Sheets");
+                    sheets = LateBinding.GetPropertyValue(workbook, "Sheets");
                     sheet = LateBinding.GetPropertyValue(sheets, "Item", 1);
                     // The sheet must be unprotected before writing, and it is protected again once
                     // all cells are written.
@@ -113,15 +113,15 @@ namespace Welrotix.Revit.Tools
                     {
                         // Only a new workbook of a saved project is saved here; an existing workbook
                         // that was opened, or one for a project never saved, is left unsaved.
-                        LateBinding.InvokeMethod(ws, "SaveAs", filePath);
+                        LateBinding.InvokeMethod(workbook, "SaveAs", filePath);
                     }
                 }
                 finally
                 {
                     // Releases the COM wrappers so Excel is not kept alive by leftover references.
-                    if (ws != null)
+                    if (workbook != null)
                     {
-                        Marshal.ReleaseComObject(ws);
+                        Marshal.ReleaseComObject(workbook);
                     }
 
                     if (sheets != null)
