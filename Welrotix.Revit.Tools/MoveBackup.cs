@@ -32,8 +32,7 @@ namespace Welrotix.Revit.Tools
                 // "0007".
                 Regex regex = new Regex(@"(\d{4})\.rvt$");
                 int num = 1;
-                string[] existingBackups;
-                existingBackups = Directory.Exists(backupDir) ? Directory.GetFiles(backupDir, fileNameWithoutExtension + ".????.rvt") : new string[0];
+                string[] existingBackups = Directory.Exists(backupDir) ? Directory.GetFiles(backupDir, fileNameWithoutExtension + ".????.rvt") : new string[0];
                 // Names differ only in the zero-padded four-digit counter, so ordinal sort is
                 // numeric order and the last entry holds the highest number.
                 Array.Sort(existingBackups);
@@ -48,8 +47,7 @@ namespace Welrotix.Revit.Tools
                     }
                 }
 
-                string[] existingFiles;
-                existingFiles = Directory.GetFiles(this.projectDir, fileNameWithoutExtension + ".????.rvt");
+                string[] existingFiles = Directory.GetFiles(this.projectDir, fileNameWithoutExtension + ".????.rvt");
                 Array.Sort(existingFiles);
 
                 if (!Directory.Exists(backupDir))
